@@ -21,6 +21,23 @@ namespace red.teltavex.ar
             refreshView.Refreshing += RefreshView_Refreshing;
             this.Appearing += BaseListPage_Appearing;
         }
+        /// <summary>
+        /// The ListView twin of InitCollectionPage: the same list, paging and loading on appearing;
+        /// the header's text overlays its heading image.
+        /// </summary>
+        public void InitListPage(ListView listView, View listHeader)
+        {
+            listView.ItemsSource = viewModel.ArticleList;
+            listView.ItemAppearing += ListView_ItemAppearing;
+            AbsoluteLayout.SetLayoutFlags(listHeader, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(listHeader, new Rectangle(0, 0, 1, 1));
+            this.Appearing += BaseListPage_Appearing;
+        }
+        private void ListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+            // A ListView has no footer to reach, so its last item standing in view counts as the end.
+            CollectionView_Scrolled(sender, new ItemsViewScrolledEventArgs { LastVisibleItemIndex = e.ItemIndex + 1 });
+        }
         private void LoadData()
         {
             // Page numbers are zero-based, so with a page size of 3, page 2 starts at position 6.
@@ -136,6 +153,18 @@ namespace red.teltavex.ar
             // Clearing the selection lets the same item be chosen again later, since selecting an
             // item that is already selected raises no change.
             _collectionView.SelectedItem = null;
+        }
+
+        /// <summary>
+        /// The ListView twin of OnCollectionViewSelectionChanged: the item opens modally, with share.
+        /// </summary>
+        protected async void OnListViewItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            var currentItem = e.SelectedItem as ArticleItemInfo;
+            if (currentItem == null)
+                return;
+            await NavigationPushModalAsync(new DetailsPage { RecordId = currentItem.id, EnableShare = "true" });
+            ((ListView)sender).SelectedItem = null;
         }
     }
 }

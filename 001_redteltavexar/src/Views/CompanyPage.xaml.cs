@@ -51,8 +51,7 @@ namespace red.teltavex.ar.Views
             if (itemInfo == null) {
                 return;
             }
-            DetailsPage.ArticleId = itemInfo.id;
-            await NavigationPushModalAsync(DetailsPage.Instance);
+            await NavigationPushModalAsync(new DetailsPage { RecordId = itemInfo.id, EnableShare = "true" });
             // Clearing the selection lets the same entry be chosen again. The resulting null
             // selection returns early above.
             listView.SelectedItem = null;
