@@ -152,12 +152,12 @@ namespace red.teltavex.ar.Droid
 
                 // PageType holds an enum name, as written by BaseAppImpl. Any other value keeps
                 // ARCore's default plane finding.
-                if (PageType == EnumPageType.flat.ToString())
+                if (PageType == EnumPageType.TrackPoint.ToString())
                 {
                     //关闭平面侦测
                     config.SetPlaneFindingMode(Config.PlaneFindingMode.Disabled);
                 }
-                else if (PageType == EnumPageType.mark.ToString())
+                else if (PageType == EnumPageType.TrackImage.ToString())
                 {
                     AugmentedImageDatabase imgDb = createImageDatabase(mSession);
                     //关闭平面侦测
@@ -166,7 +166,7 @@ namespace red.teltavex.ar.Droid
                     //添加图像模式
                     config.SetAugmentedImageDatabase(imgDb);
                 }
-                else if (PageType == EnumPageType.scene.ToString())
+                else if (PageType == EnumPageType.TrackPlane.ToString())
                 {
                     //开启平面侦测
                     config.SetPlaneFindingMode(Config.PlaneFindingMode.Horizontal);

@@ -3,6 +3,8 @@ using Android.Content;
 using Xamarin.Forms;
 using red.teltavex.ar.Models;
 
+[assembly: Dependency(typeof(red.teltavex.ar.Droid.BaseAppImpl))]
+
 namespace red.teltavex.ar.Droid
 {
     public class BaseAppImpl : IBaseApp

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
 using Android.Webkit;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(red.teltavex.ar.Droid.WebViewRendererImpl))]
+
 namespace red.teltavex.ar.Droid
 {
     public class WebViewRendererImpl : WebViewRenderer

@@ -66,9 +66,9 @@ namespace red.teltavex.ar.ViewModels
         /// </summary>
         public async Task ExecuteLoadItemsCommand(LoadItemsCommandParameter parameter)
         {
-            // No IsBusy guard: a pull to refresh sets IsBusy through its binding before it asks
-            // for the load.
-            IsBusy = true;
+            // IsBusy is the pull to refresh's own flag, set through the RefreshView's binding before
+            // it asks for the load: there is no guard on it, and a load only clears it, since setting
+            // it would make the RefreshView start a refresh from the first page.
             try
             {
                 if (parameter.PageName == "CompanyPage")
