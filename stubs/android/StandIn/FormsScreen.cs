@@ -348,7 +348,7 @@ namespace StandIn
                 }
             }
             foreach (var alert in Alerts)
-                text.AppendLine("alert: " + alert.Title + " " + alert.Message + " [" + alert.Accept + "]" + (alert.Cancel == null ? "" : " [" + alert.Cancel + "]"));
+                text.AppendLine("alert: " + alert.Title + " " + alert.Message + string.Concat(new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => " [" + b + "]")));
         }
 
         private static string Tab(BaseShellItem item, BaseShellItem current) =>
