@@ -94,7 +94,7 @@ namespace Google.AR.Core
     public class Session : Java.Lang.Object
     {
         private readonly StandIn.ArWorld world = StandIn.Device.Current.World;
-        private readonly Dictionary<StandIn.ArWorld.WorldPlane, Plane> planes = new Dictionary<StandIn.ArWorld.WorldPlane, Plane>();
+        private readonly Dictionary<StandIn.ArWorld.PlaneInWorld, Plane> planes = new Dictionary<StandIn.ArWorld.PlaneInWorld, Plane>();
         private AugmentedImage image;
         public Config Config { get; private set; }
         public bool Running { get; private set; }
@@ -133,7 +133,7 @@ namespace Google.AR.Core
                 new LightEstimate(config.LightEstimation != Config.LightEstimationMode.Disabled), trackables);
         }
 
-        private Plane GetPlane(StandIn.ArWorld.WorldPlane worldPlane)
+        private Plane GetPlane(StandIn.ArWorld.PlaneInWorld worldPlane)
         {
             if (!planes.TryGetValue(worldPlane, out var plane))
                 planes[worldPlane] = plane = new Plane(worldPlane.ExtentX, worldPlane.ExtentZ, worldPlane.Pose);

@@ -316,17 +316,17 @@ namespace StandIn
         public bool CameraAvailable { get; set; } = true;
         public Google.AR.Core.TrackingState CameraTracking { get; set; } = Google.AR.Core.TrackingState.Tracking;
         public Google.AR.Core.Pose CameraPose { get; set; } = new Google.AR.Core.Pose(0.1f, 1.25f, 0.5f, 0f, 0.25f, 0f, 0.968f);
-        public List<WorldPlane> Planes { get; } = new List<WorldPlane> { new WorldPlane { Pose = new Google.AR.Core.Pose(0f, 0f, -1.5f, 0f, 0f, 0f, 1f) } };
+        public List<PlaneInWorld> Planes { get; } = new List<PlaneInWorld> { new PlaneInWorld { Pose = new Google.AR.Core.Pose(0f, 0f, -1.5f, 0f, 0f, 0f, 1f) } };
         public string ImageInView { get; set; } = "earth.jpg";
         public float ImageAspect { get; set; } = 0.5f;
         public Google.AR.Core.Pose ImagePose { get; set; } = new Google.AR.Core.Pose(0.2f, 0.75f, -0.5f, 0f, 0f, 0f, 1f);
 
-        public sealed class WorldPlane
+        public sealed class PlaneInWorld
         {
             public float ExtentX { get; set; } = 1.5f;
             public float ExtentZ { get; set; } = 0.75f;
             public Google.AR.Core.Pose Pose { get; set; }
-            public WorldPlane SubsumedBy { get; set; }
+            public PlaneInWorld SubsumedBy { get; set; }
         }
     }
 }
