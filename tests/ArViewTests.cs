@@ -40,7 +40,7 @@ namespace red.teltavex.ar.Tests
             Assert.Equal("update LatestCameraImage, light Disabled, " + configured, device.Session.Config.ToString());
             Assert.True(device.Session.Running);
             Assert.Contains("?mode=", screen);
-            Assert.Contains("(transparent) js interfaces: sanyuered_server", screen);
+            Assert.Contains("(transparent) javascript js interfaces: sanyuered_server", screen);
         }
 
         [Fact]

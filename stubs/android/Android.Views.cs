@@ -112,6 +112,7 @@ namespace Android.Webkit
         internal override string Describe() =>
             "WebView " + (Html != null ? "html: " + Html : "url: " + Url) +
             (BackgroundColor == Color.Transparent.ToArgb() ? " (transparent)" : "") +
+            (Settings.JavaScriptEnabled ? " javascript" : "") + (Settings.BuiltInZoomControls ? (Settings.DisplayZoomControls ? " zoom with buttons" : " zoom without buttons") : "") +
             (JavascriptInterfaces.Count > 0 ? " js interfaces: " + string.Join(",", JavascriptInterfaces.Keys) : "");
     }
 }

@@ -39,6 +39,7 @@ namespace Xamarin.Forms
             IsInitialized = true;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
+            Device.Info = new Platform.Android.ScreenInfo();
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
@@ -100,6 +101,13 @@ namespace Xamarin.Forms.Platform.Android
             else if (Element.Source is UrlWebViewSource url)
                 Control.LoadUrl(url.Url);
         }
+    }
+
+    internal class ScreenInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => new Size(StandIn.Device.ScreenWidth, StandIn.Device.ScreenHeight);
+        public override Size ScaledScreenSize => new Size(StandIn.Device.ScreenWidth / ScalingFactor, StandIn.Device.ScreenHeight / ScalingFactor);
+        public override double ScalingFactor => 3;
     }
 
     internal class SystemResourcesProvider : ISystemResourcesProvider

@@ -93,6 +93,10 @@ namespace StandIn
                 case "js":
                     CallBridge(argument);
                     break;
+                case "back" when permissionRequest != null:
+                    // Backing out of the permission dialog denies.
+                    AnswerPermission(false);
+                    break;
                 case "back":
                     Top?.OnBackPressed();
                     break;
@@ -230,13 +234,17 @@ namespace StandIn
             activity.Resume();
         }, false);
 
-        /// <summary>An activity result, such as a picked file or a cancelled pick, to the top activity.</summary>
-        public string DeliverActivityResult(int requestCode, Result resultCode, Intent data)
+        /// <summary>Runs app code on the main thread, as the app itself would, and returns the screen.</summary>
+        public string RunOnMainThread(Action action)
         {
             Current = this;
-            MainThread.Post(() => Top.ActivityResult(requestCode, resultCode, data), false);
+            MainThread.Post(action, false);
             return Settle();
         }
+
+        /// <summary>An activity result, such as a picked file or a cancelled pick, to the top activity.</summary>
+        public string DeliverActivityResult(int requestCode, Result resultCode, Intent data) =>
+            RunOnMainThread(() => Top.ActivityResult(requestCode, resultCode, data));
 
         internal IEnumerable<View> Inflate(Activity activity, int layoutResId)
         {

@@ -44,9 +44,6 @@ namespace StandIn
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => Alerts.Add(args));
         }
 
-        /// <summary>Shows a page as the application's main page, as another version's root would.</summary>
-        public void ShowMainPage(Page page) => Device.Current.MainThread.Post(() => application.MainPage = page, false);
-
         /// <summary>Brings the page on screen up to date; true when it changed.</summary>
         internal bool UpdateDisplayed()
         {
@@ -68,6 +65,10 @@ namespace StandIn
                     renderer.SetElement(webView);
                     renderers.Add(webView, renderer);
                 }
+            // The page and its views are laid out on the screen, which renderers see as property changes.
+            foreach (var view in Walk(page).OfType<VisualElement>())
+                IsPlatformEnabled.SetValue(view, true);
+            page.Layout(new Rectangle(0, 0, Device.ScreenWidth / 3.0, Device.ScreenHeight / 3.0));
             if (page == displayed)
                 return false;
             var previous = displayed;
