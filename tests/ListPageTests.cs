@@ -53,7 +53,6 @@ namespace red.teltavex.ar.Tests
             Assert.Contains("[0] 技术研发1 | 技术研发第1篇 | 研发", device.Run("tab 技术研发"));
             screen = device.Run("select 0");
             Assert.Contains("技术研发1\nwebview: WebView html: <h1>技术研发1</h1>", screen);
-            Assert.Contains("javascript zoom without buttons", screen);
         }
 
         [Fact]

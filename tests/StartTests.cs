@@ -15,6 +15,7 @@ namespace red.teltavex.ar.Tests
             Assert.Contains("tabs: AR体验 (current) (disabled) | AR视频 (disabled) | AR文章 (disabled)", screen);
             Assert.Contains("隐私政策告知书", screen);
             Assert.DoesNotContain("ic_settings.png", screen);
+            Assert.Contains("tab AR视频 is disabled", device.Run("tab AR视频"));
 
             screen = device.Run("tap 同意");
             Assert.Contains("tabs: AR体验 (current) | AR视频 | AR文章", screen);

@@ -242,6 +242,9 @@ namespace StandIn
             if (withTitleView && element is Page page)
                 foreach (var e in Walk(Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page)))
                     yield return e;
+            var header = (element as StructuredItemsView)?.Header ?? (element as ListView)?.Header;
+            foreach (var e in Walk(header as Element))
+                yield return e;
             yield return element;
             IEnumerable<Element> children = element switch
             {
@@ -249,8 +252,8 @@ namespace StandIn
                 Layout<View> layout => layout.Children,
                 ContentView contentView => new[] { contentView.Content },
                 ScrollView scrollView => new[] { scrollView.Content },
-                StructuredItemsView items => new[] { items.Header as Element, items.Footer as Element },
-                ListView listView => new[] { listView.Header as Element, listView.Footer as Element },
+                StructuredItemsView items => new[] { items.Footer as Element },
+                ListView listView => new[] { listView.Footer as Element },
                 _ => Enumerable.Empty<Element>()
             };
             foreach (var child in children)
