@@ -212,7 +212,6 @@ namespace Google.AR.Core
 
     public class Anchor : Java.Lang.Object
     {
-        public Pose Pose { get; }
-        internal Anchor(Pose pose) { Pose = pose; }
+        internal Anchor(Pose pose) { }
     }
 }

@@ -208,7 +208,6 @@ namespace Android.OS
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value : null;
-        internal IEnumerable<KeyValuePair<string, string>> All => values;
     }
 
     public class Looper
@@ -220,7 +219,6 @@ namespace Android.OS
     public class Handler
     {
         public Handler(Looper looper) { }
-        public bool Post(Java.Lang.IRunnable runnable) { StandIn.Device.Current.MainThread.Post(runnable.Run, false); return true; }
         public bool PostAtFrontOfQueue(Java.Lang.IRunnable runnable) { StandIn.Device.Current.MainThread.Post(runnable.Run, true); return true; }
     }
 }

@@ -80,7 +80,6 @@ namespace Android.Webkit
         public string Html { get; private set; }
         public int BackgroundColor { get; private set; } = Color.White.ToArgb();
         public Dictionary<string, object> JavascriptInterfaces { get; } = new Dictionary<string, object>();
-        public List<string> EvaluatedScripts { get; } = new List<string>();
         private WebViewClient client = new WebViewClient();
 
         public WebView(Context context) : base(context) { }
@@ -105,7 +104,6 @@ namespace Android.Webkit
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            EvaluatedScripts.Add(script);
             StandIn.Device.Current.Show("js: " + script);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the camera background renderer that ARHostActivity draws each frame with: a
-// renderer, so it only hands out a texture id and counts the frames it was given.
+// renderer, so it only hands out a texture id and draws nothing.
 using Google.AR.Core;
 
 namespace red.teltavex.ar.Droid
@@ -7,12 +7,10 @@ namespace red.teltavex.ar.Droid
     public class BackgroundRenderer
     {
         private int textureId = -1;
-        public int FramesDrawn { get; private set; }
-
         public void createOnGlThread(Android.Content.Context context) => textureId = 1;
 
         public int getTextureId() => textureId;
 
-        public void draw(Frame frame) => FramesDrawn++;
+        public void draw(Frame frame) { }
     }
 }

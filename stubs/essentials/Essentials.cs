@@ -18,11 +18,8 @@ namespace Xamarin.Essentials
 
     public static class Clipboard
     {
-        public static string Text { get; private set; }
-
         public static Task SetTextAsync(string text)
         {
-            Text = text;
             StandIn.Device.Current.Show("clipboard: " + text);
             return Task.CompletedTask;
         }
