@@ -1,8 +1,4 @@
-using System.Collections;
-using System.Linq;
 using System.Threading;
-using red.teltavex.ar.Models;
-using Xamarin.Forms;
 using Xunit;
 
 namespace red.teltavex.ar.Tests
@@ -75,10 +71,8 @@ namespace red.teltavex.ar.Tests
             Assert.Contains("page: IndexPage", device.Run("select 2"));
             device.Run("back");
             Pause();
-            // A list without a footer shows its first page only: the item after it stands here
-            // for any item without a reserved key.
-            device.RunOnMainThread(() => ((IList)((CollectionView)((ContentPage)device.Forms.DisplayedPage).FindByName("listView")).ItemsSource)
-                .Add(new ArticleItemInfo { id = "set3", title = "版本说明", subcategory = "" }));
+            // A list without a footer pages on once its last item is in view.
+            Assert.Contains("[3] 版本说明 | 本版本的变化", device.Run("scroll"));
             screen = device.Run("select 3");
             Assert.Contains("url: https://ar.example/articles/set3", screen);
             Assert.DoesNotContain("分享", screen);

@@ -35,8 +35,7 @@ namespace red.teltavex.ar
         }
         private void ListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // A ListView has no footer to reach, so its last item standing in view counts as the end.
-            CollectionView_Scrolled(sender, new ItemsViewScrolledEventArgs { LastVisibleItemIndex = e.ItemIndex + 1 });
+            CollectionView_Scrolled(sender, new ItemsViewScrolledEventArgs { LastVisibleItemIndex = e.ItemIndex });
         }
         private void LoadData()
         {
@@ -57,9 +56,9 @@ namespace red.teltavex.ar
             if (e.LastVisibleItemIndex <= _lastVisibleItemIndex)
                 return;
             _lastVisibleItemIndex = e.LastVisibleItemIndex;
-            // Loads the next page only once the last visible index reaches the list count; earlier
-            // scroll events just record progress.
-            if (_lastVisibleItemIndex < viewModel.ArticleList.Count)
+            // Loads the next page only once the last item (or a footer after it) is visible; the
+            // index is zero-based, and earlier scroll events just record progress.
+            if (_lastVisibleItemIndex + 1 < viewModel.ArticleList.Count)
                 return;
             _currentIndex++;
             LoadData();
