@@ -85,6 +85,8 @@ namespace red.teltavex.ar.Tests
             string screen = device.Run("frame");
             Assert.Contains("js: TeltavexRedClient.cameraUpdate(0.1,1.25,0.5,0,0.25,0,0.968);", screen);
             Assert.Contains(",1.5,0.75,0,0,-1.5,0,0,0,1);", screen);
+            // The page gets a frame's scripts in the order they were sent.
+            Assert.True(screen.IndexOf("cameraUpdate") < screen.IndexOf("planeUpdate"));
             Assert.DoesNotContain("imageUpdate", screen);
             Assert.DoesNotContain("lightingUpdate", screen);
             Assert.Contains("activity: MainActivity", device.Run("tap btn_close"));
@@ -137,6 +139,13 @@ namespace red.teltavex.ar.Tests
             string screen = device.Run("frame");
             Assert.Contains("js: TeltavexRedClient.hitTestResponse('h\\'1',0,0,-1.5,0,0,0,1);", screen);
             Assert.Matches(@"registerAnchorResponse\('a\\\\b', '-?\d+'\);", screen);
+
+            // A hit test uses the frame last drawn, so a plane that moved since is sent with the next frame.
+            device.World.Planes[0].Pose = new Google.AR.Core.Pose(0, 0, -2, 0, 0, 0, 1);
+            device.Run("js requestHitTest h2 0.5 0.5");
+            screen = device.Run("frame");
+            Assert.Contains("hitTestResponse('h2',0,0,-1.5,0,0,0,1);", screen);
+            Assert.Contains(",1.5,0.75,0,0,-2,0,0,0,1);", screen);
         }
 
         [Fact]

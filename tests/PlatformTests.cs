@@ -18,7 +18,7 @@ namespace red.teltavex.ar.Tests
         }
 
         [Fact]
-        public void APickedFileCompletesWithItsStreamAndACancelWithNull()
+        public void APickedFileCompletesWithItsStreamACancelOrNoDataWithNullAndUnreadableContentFails()
         {
             var device = AppDevice.Agreed();
             string file = Path.GetTempFileName();
@@ -31,6 +31,13 @@ namespace red.teltavex.ar.Tests
             var cancelled = MainActivity.Instance.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
             device.DeliverActivityResult(MainActivity.PickImageId, Result.Canceled, null);
             Assert.Null(cancelled.Task.Result);
+
+            var noData = MainActivity.Instance.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
+            device.DeliverActivityResult(MainActivity.PickImageId, Result.Ok, new Intent());
+            Assert.True(noData.Task.IsCompletedSuccessfully && noData.Task.Result == null);
+            var unreadable = MainActivity.Instance.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
+            device.DeliverActivityResult(MainActivity.PickImageId, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse("file://" + file + ".gone")));
+            Assert.True(unreadable.Task.IsFaulted);
         }
 
         [Theory]

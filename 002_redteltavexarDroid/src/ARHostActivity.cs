@@ -56,7 +56,8 @@ namespace red.teltavex.ar.Droid
             Bitmap augmentedImageBitmap = null;
             try
             {
-                augmentedImageBitmap = BitmapFactory.DecodeStream(Assets.Open(IMAGE_FILENAME));
+                using (var imageStream = Assets.Open(IMAGE_FILENAME))
+                    augmentedImageBitmap = BitmapFactory.DecodeStream(imageStream);
                 augmentedImageDatabase.AddImage(IMAGE_FILENAME, augmentedImageBitmap, IMAGE_WIDTH_IN_METERS);
             }
             catch (Java.IO.IOException e)
@@ -275,7 +276,7 @@ namespace red.teltavex.ar.Droid
                 Frame frame = mSession.Update();
                 // Draw background.
                 mBackgroundRenderer.draw(frame);
-                arHost.update();
+                arHost.update(frame);
             }
             catch (Java.Lang.Throwable t)
             {

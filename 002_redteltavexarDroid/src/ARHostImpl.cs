@@ -29,6 +29,9 @@ namespace red.teltavex.ar.Droid
         private WebView mWebView;
         private Session mSession;
         private XGLSurfaceView mSurfaceView;
+        // The frame the render loop last drew; hit tests run against it, so only the render loop
+        // advances the session.
+        private Frame mFrame;
 
         private readonly float[] mViewMatrix = new float[16];
         private readonly float[] mProjectionMatrix = new float[16];
@@ -56,20 +59,13 @@ namespace red.teltavex.ar.Droid
             mWebView.LoadUrl(url);
         }
 
-        public void update()
+        /// <summary>
+        /// Sends the page what the frame the render loop drew holds. Without a camera there is no
+        /// frame, and nothing is sent.
+        /// </summary>
+        public void update(Frame frame)
         {
-
-            Frame frame;
-            try
-            {
-                frame = mSession.Update();
-            }
-            catch (CameraNotAvailableException e)
-            {
-                e.PrintStackTrace();
-                // Without a camera this frame sends nothing to the page.
-                return;
-            }
+            mFrame = frame;
             var camera = frame.Camera;
 
             // While tracking is paused, nothing is sent for this frame: no pose, lighting, images
@@ -146,7 +142,7 @@ namespace red.teltavex.ar.Droid
                 anchorPose.Qz(),
                 anchorPose.Qw(),
             };
-            string updateString = string.Format(CultureInfo.InvariantCulture, "TeltavexRedClient.imageUpdate('{0}',{1},{2},{3},{4},{5},{6},{7},{8},{9});", augmentedImage.Name, augmentedImage.ExtentX, augmentedImage.ExtentZ, anchorPoseArray[0], anchorPoseArray[1], anchorPoseArray[2], anchorPoseArray[3], anchorPoseArray[4], anchorPoseArray[5], anchorPoseArray[6]);
+            string updateString = string.Format(CultureInfo.InvariantCulture, "TeltavexRedClient.imageUpdate('{0}',{1},{2},{3},{4},{5},{6},{7},{8},{9});", escapeJavascriptString(augmentedImage.Name), augmentedImage.ExtentX, augmentedImage.ExtentZ, anchorPoseArray[0], anchorPoseArray[1], anchorPoseArray[2], anchorPoseArray[3], anchorPoseArray[4], anchorPoseArray[5], anchorPoseArray[6]);
             evaluateWebViewJavascript(updateString);
         }
 
@@ -183,9 +179,9 @@ namespace red.teltavex.ar.Droid
             var runnable = new Java.Lang.Runnable(() => {
                 mWebView.EvaluateJavascript(scriptString, null);
             });
-            // Scripts go to the front of the main-thread queue, ahead of pending UI work; several
-            // posted before the main thread runs will execute newest first.
-            handler.PostAtFrontOfQueue(runnable);
+            // Scripts run on the main thread in the order they were posted, so the page's last
+            // update is the newest.
+            handler.Post(runnable);
         }
 
         private static string escapeJavascriptString(string value)
@@ -244,7 +240,7 @@ namespace red.teltavex.ar.Droid
 
                     IList<HitResult> hitResultList = null;
                     try {
-                        hitResultList = parent.mSession.Update().HitTest(tapX, tapY);
+                        hitResultList = (parent.mFrame ?? parent.mSession.Update()).HitTest(tapX, tapY);
                     } catch (CameraNotAvailableException e) {
                         Log.Error(TAG, e.ToString());
                         return;

@@ -51,13 +51,21 @@ namespace red.teltavex.ar.Droid
             {
                 // A cancelled pick or missing data completes with null. Otherwise the awaiting
                 // caller receives the open stream.
-                if ((resultCode == Android.App.Result.Ok) && (intent != null))
+                if ((resultCode == Android.App.Result.Ok) && (intent?.Data != null))
                 {
                     Android.Net.Uri uri = intent.Data;
-                    Stream stream = ContentResolver.OpenInputStream(uri);
+                    try
+                    {
+                        Stream stream = ContentResolver.OpenInputStream(uri);
 
-                    // Set the Stream as the completion of the Task
-                    PickImageTaskCompletionSource.SetResult(stream);
+                        // Set the Stream as the completion of the Task
+                        PickImageTaskCompletionSource.SetResult(stream);
+                    }
+                    catch (Exception e)
+                    {
+                        // Content that can't be opened fails the awaiting caller's task.
+                        PickImageTaskCompletionSource.SetException(e);
+                    }
                 }
                 else
                 {

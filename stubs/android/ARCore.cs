@@ -1,6 +1,7 @@
 // Stand-in for ARCore (Google.AR.Core): a session over the device's AR world (StandIn.ArWorld):
 // a camera at a set pose, planes found only when plane finding is on, an image only when the
-// image database holds it, a light estimate only when estimation is on.
+// image database holds it, a light estimate only when estimation is on. A frame's updated
+// trackables are those first seen, or moved, since the session's previous update.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -120,46 +121,54 @@ namespace Google.AR.Core
             if (!Running || !world.CameraAvailable)
                 throw new CameraNotAvailableException();
             var config = Config ?? new Config(this);
-            var trackables = new List<object>();
-            if (config.PlaneFinding != Config.PlaneFindingMode.Disabled)
-                trackables.AddRange(world.Planes.Select(GetPlane));
+            var updated = new List<object>();
+            var found = config.PlaneFinding == Config.PlaneFindingMode.Disabled ? new List<Plane>() : world.Planes.Select(p => GetPlane(p, updated)).ToList();
             if (world.ImageInView != null && config.AugmentedImageDatabase != null &&
-                config.AugmentedImageDatabase.Images.TryGetValue(world.ImageInView, out float width))
+                config.AugmentedImageDatabase.Images.TryGetValue(world.ImageInView, out float width) &&
+                image?.CenterPose != world.ImagePose)
             {
-                image = image ?? new AugmentedImage(world.ImageInView, width, width * world.ImageAspect, world.ImagePose);
-                trackables.Add(image);
+                image = new AugmentedImage(world.ImageInView, width, width * world.ImageAspect, world.ImagePose);
+                updated.Add(image);
             }
             return new Frame(new Camera(world.CameraTracking, world.CameraPose),
-                new LightEstimate(config.LightEstimation != Config.LightEstimationMode.Disabled), trackables);
+                new LightEstimate(config.LightEstimation != Config.LightEstimationMode.Disabled), updated, found);
         }
 
-        private Plane GetPlane(StandIn.ArWorld.PlaneInWorld worldPlane)
+        private Plane GetPlane(StandIn.ArWorld.PlaneInWorld worldPlane, List<object> updated)
         {
             if (!planes.TryGetValue(worldPlane, out var plane))
-                planes[worldPlane] = plane = new Plane(worldPlane.ExtentX, worldPlane.ExtentZ, worldPlane.Pose);
-            plane.SubsumedBy = worldPlane.SubsumedBy == null ? null : GetPlane(worldPlane.SubsumedBy);
+                planes[worldPlane] = plane = new Plane();
+            var subsumedBy = worldPlane.SubsumedBy == null ? null : GetPlane(worldPlane.SubsumedBy, updated);
+            if (plane.CenterPose != worldPlane.Pose || plane.ExtentX != worldPlane.ExtentX || plane.ExtentZ != worldPlane.ExtentZ || plane.SubsumedBy != subsumedBy)
+            {
+                (plane.CenterPose, plane.ExtentX, plane.ExtentZ, plane.SubsumedBy) = (worldPlane.Pose, worldPlane.ExtentX, worldPlane.ExtentZ, subsumedBy);
+                if (!updated.Contains(plane))
+                    updated.Add(plane);
+            }
             return plane;
         }
     }
 
     public class Frame : Java.Lang.Object
     {
-        private readonly List<object> trackables;
+        private readonly List<object> updated;
+        private readonly List<Plane> planes;
         public Camera Camera { get; }
         public LightEstimate LightEstimate { get; }
 
-        internal Frame(Camera camera, LightEstimate lightEstimate, List<object> trackables)
+        internal Frame(Camera camera, LightEstimate lightEstimate, List<object> updated, List<Plane> planes)
         {
             Camera = camera;
             LightEstimate = lightEstimate;
-            this.trackables = trackables;
+            this.updated = updated;
+            this.planes = planes;
         }
 
-        public ICollection GetUpdatedTrackables(Java.Lang.Class type) => trackables.Where(t => type.Type.IsInstanceOfType(t)).ToList();
+        public ICollection GetUpdatedTrackables(Java.Lang.Class type) => updated.Where(t => type.Type.IsInstanceOfType(t)).ToList();
 
-        /// <summary>Hits the first tracked plane, at its centre.</summary>
+        /// <summary>Hits the first tracked plane found, at its centre.</summary>
         public IList<HitResult> HitTest(float xPx, float yPx) =>
-            trackables.OfType<Plane>().Where(p => p.TrackingState == TrackingState.Tracking).Take(1)
+            planes.Where(p => p.TrackingState == TrackingState.Tracking).Take(1)
                 .Select(p => new HitResult(p.CenterPose)).ToList();
     }
 
@@ -187,11 +196,10 @@ namespace Google.AR.Core
     public class Plane : Java.Lang.Object
     {
         public TrackingState TrackingState => TrackingState.Tracking;
-        public float ExtentX { get; }
-        public float ExtentZ { get; }
-        public Pose CenterPose { get; }
+        public float ExtentX { get; internal set; }
+        public float ExtentZ { get; internal set; }
+        public Pose CenterPose { get; internal set; }
         public Plane SubsumedBy { get; internal set; }
-        internal Plane(float extentX, float extentZ, Pose pose) { ExtentX = extentX; ExtentZ = extentZ; CenterPose = pose; }
     }
 
     public class AugmentedImage : Java.Lang.Object

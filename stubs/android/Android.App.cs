@@ -219,7 +219,7 @@ namespace Android.OS
     public class Handler
     {
         public Handler(Looper looper) { }
-        public bool PostAtFrontOfQueue(Java.Lang.IRunnable runnable) { StandIn.Device.Current.MainThread.Post(runnable.Run, true); return true; }
+        public bool Post(Java.Lang.IRunnable runnable) { StandIn.Device.Current.MainThread.Post(runnable.Run); return true; }
     }
 }
 

@@ -119,7 +119,7 @@ namespace Xamarin.Forms.Platform.Android
         public bool IsInvokeRequired => Thread.CurrentThread != StandIn.Device.Current.MainThread.Thread;
         public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
-        public void BeginInvokeOnMainThread(Action action) => StandIn.Device.Current.MainThread.Post(action, false);
+        public void BeginInvokeOnMainThread(Action action) => StandIn.Device.Current.MainThread.Post(action);
         public Ticker CreateTicker() => new DeviceTicker();
         /// <summary>All the app's assemblies, as an Android app has them all loaded from the start.</summary>
         public Assembly[] GetAssemblies()
@@ -169,7 +169,7 @@ namespace Xamarin.Forms.Platform.Android
         private class DeviceTicker : Ticker
         {
             private Timer timer;
-            protected override void EnableTimer() => timer = new Timer(_ => StandIn.Device.Current.MainThread.Post(() => SendSignals(), false), null, 16, 16);
+            protected override void EnableTimer() => timer = new Timer(_ => StandIn.Device.Current.MainThread.Post(() => SendSignals()), null, 16, 16);
             protected override void DisableTimer() => timer?.Dispose();
         }
     }

@@ -74,7 +74,7 @@ namespace StandIn
             Current = this;
             string[] words = command.Trim().Split(' ', 2);
             string argument = words.Length > 1 ? words[1].Trim() : "";
-            MainThread.Post(() => Execute(words[0], argument), false);
+            MainThread.Post(() => Execute(words[0], argument));
             return Settle();
         }
 
@@ -155,7 +155,7 @@ namespace StandIn
             {
                 RunUntilIdle();
                 bool changed = false;
-                MainThread.Post(() => changed = Top is Xamarin.Forms.Platform.Android.FormsAppCompatActivity && Forms.UpdateDisplayed(), false);
+                MainThread.Post(() => changed = Top is Xamarin.Forms.Platform.Android.FormsAppCompatActivity && Forms.UpdateDisplayed());
                 RunUntilIdle();
                 if (!changed)
                     break;
@@ -212,7 +212,7 @@ namespace StandIn
                 activity.Create(null);
                 if (!activity.IsFinishing)
                     activity.Resume();
-            }, false);
+            });
         }
 
         internal void Finished(Activity activity)
@@ -222,7 +222,7 @@ namespace StandIn
                 activity.Pause();
             Activities.Remove(activity);
             if (wasTop && Top != null && !Top.Resumed && permissionRequest == null)
-                MainThread.Post(() => Top?.Resume(), false);
+                MainThread.Post(() => Top?.Resume());
         }
 
         /// <summary>The app leaves the screen for a moment (an install or a system screen) and comes back.</summary>
@@ -232,13 +232,13 @@ namespace StandIn
                 return;
             activity.Pause();
             activity.Resume();
-        }, false);
+        });
 
         /// <summary>Runs app code on the main thread, as the app itself would, and returns the screen.</summary>
         public string RunOnMainThread(Action action)
         {
             Current = this;
-            MainThread.Post(action, false);
+            MainThread.Post(action);
             return Settle();
         }
 
@@ -285,11 +285,11 @@ namespace StandIn
             if (permissions.All(p => declaredPermissions.Contains(p) && (!denials.TryGetValue(p, out int count) || count < 2)))
             {
                 permissionRequest = (activity, permissions, requestCode);
-                MainThread.Post(() => { if (activity.Resumed) activity.Pause(); }, false);
+                MainThread.Post(() => { if (activity.Resumed) activity.Pause(); });
                 return;
             }
             MainThread.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions,
-                permissions.Select(CheckPermission).ToArray()), false);
+                permissions.Select(CheckPermission).ToArray()));
         }
 
         private void AnswerPermission(bool grant)

@@ -12,19 +12,16 @@ namespace StandIn
         private int outstanding;
         public Thread Thread { get; private set; }
 
-        public void Post(Action action, bool atFront)
+        public void Post(Action action)
         {
             lock (queue)
             {
-                if (atFront)
-                    queue.AddFirst(action);
-                else
-                    queue.AddLast(action);
+                queue.AddLast(action);
                 Monitor.PulseAll(queue);
             }
         }
 
-        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state), false);
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
         public override void Send(SendOrPostCallback d, object state) => d(state);
         public override SynchronizationContext CreateCopy() => this;
         public override void OperationStarted() => Interlocked.Increment(ref outstanding);
