@@ -56,9 +56,9 @@ namespace red.teltavex.ar
             if (e.LastVisibleItemIndex <= _lastVisibleItemIndex)
                 return;
             _lastVisibleItemIndex = e.LastVisibleItemIndex;
-            // Loads the next page only once the last item (or a footer after it) is visible; the
-            // index is zero-based, and earlier scroll events just record progress.
-            if (_lastVisibleItemIndex + 1 < viewModel.ArticleList.Count)
+            // Loads the next page only once the footer (at the list count), or with no footer the
+            // last item (zero-based), is visible; earlier scroll events just record progress.
+            if (_lastVisibleItemIndex + (_collectionView?.Footer == null ? 1 : 0) < viewModel.ArticleList.Count)
                 return;
             _currentIndex++;
             LoadData();
