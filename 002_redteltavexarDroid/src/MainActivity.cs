@@ -50,7 +50,7 @@ namespace red.teltavex.ar.Droid
             if (requestCode == PickImageId)
             {
                 // A cancelled pick or missing data completes with null. Otherwise the awaiting
-                // caller receives the open stream.
+                // caller receives the open stream, or the error that opening it raised.
                 if ((resultCode == Android.App.Result.Ok) && (intent?.Data != null))
                 {
                     Android.Net.Uri uri = intent.Data;
@@ -63,7 +63,6 @@ namespace red.teltavex.ar.Droid
                     }
                     catch (Exception e)
                     {
-                        // Content that can't be opened fails the awaiting caller's task.
                         PickImageTaskCompletionSource.SetException(e);
                     }
                 }
