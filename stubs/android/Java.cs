@@ -27,7 +27,6 @@ namespace Java.Lang
     {
         public Throwable() { }
         public Throwable(string message) : base(message) { }
-        public void PrintStackTrace() => StandIn.Device.Current?.Show("stack trace: " + GetType().Name + ": " + Message);
     }
 
     public class Class : Object

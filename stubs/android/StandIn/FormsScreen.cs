@@ -32,7 +32,6 @@ namespace StandIn
 
         public List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
         public Application Application => application;
-        public Page DisplayedPage => displayed;
 
         internal void Load(FormsAppCompatActivity activity, Application application)
         {
