@@ -40,10 +40,10 @@ namespace red.teltavex.ar
         private void LoadData()
         {
             // Page numbers are zero-based, so with a page size of 3, page 2 starts at position 6.
-            int startPostion = _currentIndex * _pageSize;
+            int startPosition = _currentIndex * _pageSize;
             viewModel.LoadItemsCommand.Execute(new LoadItemsCommandParameter { 
                 PageName = pageName,
-                StartPosition = startPostion,
+                StartPosition = startPosition,
                 PageSize = _pageSize,
                 CategoryId = _categoryId
             });
@@ -97,7 +97,7 @@ namespace red.teltavex.ar
             if (currentItem == null)
                 return;
             var recordId = currentItem.id;
-            var categroyId = currentItem.subcategory;
+            var categoryId = currentItem.subcategory;
             if (pageName == "FeatureListPage")
             {
                 await viewModel.ExecuteLoadDetailCommand(recordId);
@@ -128,15 +128,15 @@ namespace red.teltavex.ar
             {
                 // Settings items use reserved subcategory values as action keys; any other value
                 // opens the item as an article without sharing.
-                if (categroyId == "@update")
+                if (categoryId == "@update")
                 {
                     await MainShell.Instance.OpenMarket();
                 }
-                else if (categroyId == "@help")
+                else if (categoryId == "@help")
                 {
                     await Shell.Current.GoToAsync("helpPage");
                 }
-                else if (categroyId == "@about")
+                else if (categoryId == "@about")
                 {
                     await Shell.Current.GoToAsync("indexPage");
                 }

@@ -283,10 +283,10 @@ namespace red.teltavex.ar.Droid
                     var pose = Pose.MakeTranslation(x, y, z);
                     var anchor = parent.mSession.CreateAnchor(pose);
 
-                    var hasCode = anchor.GetHashCode();
+                    var hashCode = anchor.GetHashCode();
 
                     // The anchor id returned to the page is its hash code as a decimal string.
-                    var responseString = string.Format("TeltavexRedClient.registerAnchorResponse('{0}', '{1}');", escapeJavascriptString(requestId), Convert.ToString(hasCode));
+                    var responseString = string.Format("TeltavexRedClient.registerAnchorResponse('{0}', '{1}');", escapeJavascriptString(requestId), Convert.ToString(hashCode));
                     parent.evaluateWebViewJavascript(responseString);
                 }));
             }
